@@ -16,9 +16,9 @@ namespace XenGuestLib
             // is looked up from it and preferred when one is found.
             var nicMacArray = nic.GetPhysicalAddress().GetAddressBytes();
             var permArray = GetPermanentMacFromSoftMac(nicMacArray);
-            // GetPermanentMacFromSoftMac never returns null, so this fallback is not reached; on
-            // no match permArray is empty and only an empty mac string can then match.
-            if(permArray == null)
+            // GetPermanentMacFromSoftMac returns an empty array when it finds no permanent MAC;
+            // the nic's own address is then used.
+            if(permArray.Length == 0)
             {
                 permArray = nicMacArray;
             }

@@ -29,6 +29,15 @@ namespace XenGuestLib.Tests
             return File.ReadAllText(Path.Combine(cardDir, "address")).Trim();
         }
 
+        /// <summary>A card handed in by a caller, whose address the interface table does not hold.</summary>
+        private class CardOutsideTable : NetworkInterface
+        {
+            public override PhysicalAddress GetPhysicalAddress()
+            {
+                return PhysicalAddress.Parse(AbsentMac.Replace(':', '-'));
+            }
+        }
+
         [Fact]
         public void MatchMacWithNetworkInterfaceMatchesItsOwnAddressOnly()
         {
@@ -38,6 +47,13 @@ namespace XenGuestLib.Tests
                 Assert.True(NicUtils.MatchMac(Address(card), nic));
                 Assert.False(NicUtils.MatchMac(AbsentMac, nic));
             }
+        }
+
+        [Fact]
+        public void MatchMacFallsBackToTheCardsAddressWhenTheTableLacksIt()
+        {
+            Assert.True(NicUtils.MatchMac(AbsentMac, new CardOutsideTable()));
+            Assert.False(NicUtils.MatchMac(Address(Cards()[0]), new CardOutsideTable()));
         }
 
         [Fact]
