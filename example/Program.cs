@@ -20,7 +20,7 @@ namespace XenGuestLib.Example
                 foreach (var nic in cards)
                 {
                     var address = NicUtils.MacString(nic.GetPhysicalAddress());
-                    var permanent = NicUtils.GetPermanentMacFromSoftMac(nic.GetPhysicalAddress().GetAddressBytes());
+                    var permanent = NicUtils.GetPermanentMacFromSoftMac(address);
                     Console.WriteLine("{0}: address {1}, permanent {2}, MatchMac(address, card) {3}", nic.Name, address,
                         permanent.Length == 0 ? "none" : NicUtils.MacString(permanent), NicUtils.MatchMac(address, nic));
                 }
