@@ -27,15 +27,17 @@ namespace XenGuestLib
             Verbose = false;
             try
             {
-                var key = Registry.LocalMachine.OpenSubKey(@"Software\XenServer\XenTools\XenGuestLib");
-                if(key == null) return;
-                // Bit 1 is Error, 2 Warning, 4 Info, 8 Verbose; e.g. 5 enables Error and Info
-                // only.
-                var rawValue = (int)key.GetValue("TraceLevel", 3);
-                Error = (rawValue & 1) != 0;
-                Warning = (rawValue & 2) != 0;
-                Info = (rawValue & 4) != 0;
-                Verbose = (rawValue & 8) != 0;
+                using (var key = Registry.LocalMachine.OpenSubKey(@"Software\XenServer\XenTools\XenGuestLib"))
+                {
+                    if(key == null) return;
+                    // Bit 1 is Error, 2 Warning, 4 Info, 8 Verbose; e.g. 5 enables Error and Info
+                    // only.
+                    var rawValue = (int)key.GetValue("TraceLevel", 3);
+                    Error = (rawValue & 1) != 0;
+                    Warning = (rawValue & 2) != 0;
+                    Info = (rawValue & 4) != 0;
+                    Verbose = (rawValue & 8) != 0;
+                }
             }
             catch { }
         }
