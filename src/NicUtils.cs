@@ -53,10 +53,9 @@ namespace XenGuestLib
             try
             {
                 if (interfaces == null || interfaces.Length == 0) return new byte[0];
-                var permenantMac = interfaces[0].PermanentPhysicalAddress;
                 // Only 6-byte hardware addresses yield a permanent MAC; any other length gives an
                 // empty array, as does no match.
-                return interfaces[0].PhysicalAddressLength == 6 ? permenantMac : new byte[0];
+                return interfaces[0].PhysicalAddressLength == 6 ? interfaces[0].PermanentPhysicalAddress : new byte[0];
             } catch(Exception)
             {
                 return new byte[0];
