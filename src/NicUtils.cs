@@ -31,9 +31,9 @@ namespace XenGuestLib
             // Empty or null input on either side never matches, rather than reaching
             // PhysicalAddress.Parse.
             if(string.IsNullOrEmpty(permMac) || string.IsNullOrEmpty(softMac)) return false;
-            var softMacBytes = GetPermanentMacFromSoftMac(softMac);
+            var permMacFromSoftMac = GetPermanentMacFromSoftMac(softMac);
             var permMacBytes = GetByteArrayFromMacString(permMac);
-            return MatchByteArray(softMacBytes, permMacBytes);
+            return MatchByteArray(permMacFromSoftMac, permMacBytes);
         }
 
         /// <summary>
